@@ -213,6 +213,7 @@ namespace ncPODNamespace
                     p.MachiningTime = new System.TimeSpan(0, 0, (int)sdCardWriter.synch / 1000);
                     machine.Status.MachiningTime = sdCardWriter.synch;
                     p.CompileTime = System.DateTime.Now - compileStartTime;
+                    machine.sdCard.writeHeader(p);
                 }
                 foreach (AxisState ax in machine.Axes)
                 {

@@ -69,7 +69,7 @@ namespace ncPODNamespace
                // Velocity scaling uses this value, not feedRateOverride.
                commandedFeedRateOverride = (int)((((double)newFRO) / 249) * 75 + 25);
                Log.add(String.Format("feedRateOverride {0} commanded {1}", feedRateOverride, commandedFeedRateOverride));
-               NcPODCommand command = new NcPODCommand(usbCommandEnum.USBSPEED);
+               NcPODCommand command = new NcPODCommand(usbCommandEnum.USBOVERRIDE);
                command.velocity = newFRO;
                ncPOD.sendCommand(command);
             }
@@ -91,6 +91,19 @@ namespace ncPODNamespace
           object[] paramsArray = new object[0];
           ncPOD_Sdk.ncPOD.scriptControl.Run(macroName,ref paramsArray);
           this.Log.add("macro done");
+      }
+      // Synch of the host-macro wait whose macro has been called, or -1 while not waiting.
+      private long macroCalledForSynch = -1;
+      // The macro runs later on the UI thread, outside this refresh, so the status timer keeps
+      // ticking while its moves are waited for.
+      private void callMacroOnceForWait() {
+         if(!Status.IsWaiting) {
+            macroCalledForSynch = -1;
+         } else if(macroCalledForSynch != Status.Synch) {
+            macroCalledForSynch = Status.Synch;
+            int macroNumber = ncPOD.firmwareStatus.range;
+            ncPOD_Sdk.ncPOD.form.BeginInvoke(new ActionHandler(delegate { doAction(null, delegate { callMacro(macroNumber); }); }));
+         }
       }
       private bool enabled;
       internal bool Enabled {
@@ -170,7 +183,7 @@ namespace ncPODNamespace
 
       internal void moveToPartLocation(int stepsPerSecond) 
       {
-        NcPODCommand command = new NcPODCommand(usbCommandEnum.USBHOME);
+        NcPODCommand command = new NcPODCommand(usbCommandEnum.USBLINEARPOSITIONMOVEXYZABC);
         // X and Y move first, and the loop waits for them to finish. Only then is Z moved, reusing
         // the same command, which still holds the X and Y targets.
         command.axes[0] = (int)(Axes[0].PartLocationInMm * Axes[0].Definition.StepPerMm);
@@ -187,7 +200,7 @@ namespace ncPODNamespace
 
       internal void moveToZero()
       {
-         NcPODCommand command = new NcPODCommand(usbCommandEnum.USBHOME);
+         NcPODCommand command = new NcPODCommand(usbCommandEnum.USBLINEARPOSITIONMOVEXYZABC);
          foreach(AxisState axis in Axes) {command.axes[axis.Id] = 0;}
          command.velocity = 15000;
          ncPOD.sendCommand(command);
@@ -196,7 +209,7 @@ namespace ncPODNamespace
       internal void moveToHomeSwitches(int stepsPerSecond)
       {
         NcPODCommand command;
-        command = new NcPODCommand(usbCommandEnum.USBHOMESENSE);
+        command = new NcPODCommand(usbCommandEnum.USBINTERPHOME);
         command.axes[0] = 0;
         command.axes[1] = 0;
         // Z is driven toward its home switch on its own first, before X and Y move in a separate
@@ -206,7 +219,7 @@ namespace ncPODNamespace
         ncPOD.sendCommand(command);
         waitForMoveDone();
 
-        command = new NcPODCommand(usbCommandEnum.USBHOMESENSE);
+        command = new NcPODCommand(usbCommandEnum.USBINTERPHOME);
         command.axes[0] = 1000000;
         command.axes[1] = -1000000;
         command.velocity = stepsPerSecond;
@@ -275,6 +288,7 @@ namespace ncPODNamespace
                   foreach(AxisState axis in Axes) {axis.CopyPartPosition();}
                }
                sdCard.validate();
+               callMacroOnceForWait();
             }
             else {
                ncPOD.readStatus();
@@ -547,7 +561,7 @@ namespace ncPODNamespace
                // update is aborted with an exception.
                for(int i=0; !acked && i < 100; i++) {
                   ncPOD.readStatus();
-                  acked = (this.ncPOD.loaderStatus.ack == ncPODAgentNamespace.AckEnum.ACKBURNT);
+                  acked = (this.ncPOD.loaderStatus.ack == ncPODNamespace.AckEnum.ACKBURNT);
                }
                if(!acked) {
                   throw new System.ApplicationException("failure to acknowledge firmware update");

@@ -35,7 +35,7 @@ namespace ncPODNamespace
             // Sends the buffer as a file store starting at block 0, in whole 512-byte blocks; a
             // partial last block is padded by whatever getByte returns past the end.
             byte[]                      dataBytes       = new byte[512];
-            NcPODCommand command                         = new NcPODCommand(usbCommandEnum.USBSTARTFILESTORE);
+            NcPODCommand command                         = new NcPODCommand(usbCommandEnum.USBFILESTORE);
             command.xAxis       = 0;
             machine.ncPOD.sendCommand(command);
             // Pause before data is sent after the start-store command, presumably so the device is
@@ -73,7 +73,7 @@ namespace ncPODNamespace
             buffer.resetStream();
             for (int blockNumber = startingBlockNumber; blockNumber < startingBlockNumber + blocks; blockNumber++)
             {
-                NcPODCommand command                    = new NcPODCommand(usbCommandEnum.USBSTARTFILERETRIEVAL);
+                NcPODCommand command                    = new NcPODCommand(usbCommandEnum.USBREADSDBLOCK);
                 command.xAxis                           = blockNumber;
                 machine.ncPOD.sendCommand(command);
                 machine.ncPOD.sleep(20);
@@ -157,6 +157,7 @@ namespace ncPODNamespace
 
                 try
                 {
+                    doValidate();
                     log         .add("SD card is valid");
                     state       = SdCardDeviceEnum.Valid;
                 }
@@ -221,7 +222,7 @@ namespace ncPODNamespace
         {
             this.ncPOD          = setNcPOD;
             buffer              = new ReversedBuffer(512);
-            NcPODCommand command = new NcPODCommand(usbCommandEnum.USBSTARTFILESTORE);
+            NcPODCommand command = new NcPODCommand(usbCommandEnum.USBFILESTORE);
             // Motion data is stored from block 6, after the six header blocks.
             command.xAxis = 6;
             this.ncPOD.sendCommand(command);
@@ -251,7 +252,7 @@ namespace ncPODNamespace
         {
             addCommand(
                 delegate () {
-                                   buffer.add((byte)usbCommandEnum.USBMOVEATVELOCITYWHENSD);
+                                   buffer.add((byte)sdCommandEnum.SDVELOCITYMOVE);
                                    // The 24-bit synch identifies this command when the firmware
                                    // reports progress.
                                    buffer.add24(this.synch);
@@ -271,7 +272,7 @@ namespace ncPODNamespace
         {
             addCommand(
                 delegate () {
-                                   buffer.add((byte)usbCommandEnum.USBWAITFORWHENSD);
+                                   buffer.add((byte)sdCommandEnum.SDWAITFORHOSTMACRO);
                                    buffer.add24(synch);
                                    buffer.add(statusNumber);
                                    // Pads the wait command to the same 16-byte length as a

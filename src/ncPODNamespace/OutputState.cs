@@ -18,7 +18,7 @@ namespace ncPODNamespace {
       set {
         // axes[0] selects which output bits to change and axes[1] gives their new values, so only
         // this output is affected.
-        NcPODCommand command = new NcPODCommand(usbCommandEnum.SET_OUTPUT);
+        NcPODCommand command = new NcPODCommand(usbCommandEnum.USBOUTPUT);
         command.axes[0] = mask;
         command.axes[1] = value ? mask : 0;
         machine.ncPOD.sendCommand(command);

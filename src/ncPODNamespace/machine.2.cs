@@ -336,7 +336,7 @@ namespace ncPODNamespace
 		{
 			get
 			{
-				if (machine.Status.IsOperational && ((StatusEnum)machine.ncPOD.firmwareStatus.stat & StatusEnum.OUTPUTPATTERN) != 0)
+				if (machine.Status.IsOperational && ((StatusEnum)machine.ncPOD.firmwareStatus.stat & StatusEnum.STATFILERUNNING) != 0)
 				{
 					// Progress is the ratio of synch to MachiningTime. For example, a synch of 300
 					// against a MachiningTime of 1200 gives 25 percent.
@@ -363,7 +363,7 @@ namespace ncPODNamespace
 			machine.moveToPartLocation(stepsPerSecond);
 			machine.waitForMoveDone();
 
-			NcPODCommand c = new NcPODCommand(usbCommandEnum.USBAUTOFEED);
+			NcPODCommand c = new NcPODCommand(usbCommandEnum.USBRUNFILE);
 			c.xAxis = 6;
 			machine.ncPOD.sendCommand(c);
 			machine.waitForMoveDone();
@@ -632,7 +632,7 @@ namespace ncPODNamespace
 		public void Start(int[] distances, ushort Velocity)
 		{
 			requireReady();
-			NcPODCommand c = new NcPODCommand(usbCommandEnum.USBJOG);
+			NcPODCommand c = new NcPODCommand(usbCommandEnum.USBRELATIVELINEARPOSITIONMOVEXYZABC);
 			c.velocity = Velocity;
 			// distances may be shorter than six, and axes it does not cover stay at 0. More than
 			// six would throw.
@@ -659,7 +659,7 @@ namespace ncPODNamespace
 		public void ZeroCoordinates()
 		{
 			requireReady();
-			NcPODCommand c = new NcPODCommand(usbCommandEnum.USBSETPOSITION);
+			NcPODCommand c = new NcPODCommand(usbCommandEnum.USBSETCOORDSXYZABC);
 			foreach (int a in NcPODDevice.AxisIds)
 			{
 				c.axes[a] = 0;

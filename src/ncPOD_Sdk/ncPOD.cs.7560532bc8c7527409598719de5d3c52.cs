@@ -120,12 +120,12 @@ namespace ncPOD_Sdk
         }
 
         /// <summary>
-        /// Each call releases the previous COM script engine and builds a fresh one, so functions
+        /// Each call releases the previous script engine (where it is a COM object) and builds a fresh one, so functions
         /// from an earlier script never linger. The script must define scriptLoaded, which runs at
         /// once after the code is added.
         /// </summary>
         public static void loadScript(string script) {
-            if (scriptControl != null) {
+            if (scriptControl != null && System.Runtime.InteropServices.Marshal.IsComObject(scriptControl)) {
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(scriptControl);
             }
 
