@@ -87,6 +87,7 @@ namespace Tests
         internal static void operational()
         {
             if (form == null) start();
+            ncPOD.PartLocationLocked = false;
             ncPOD.Enabled = true;
             waitFor(() => ncPOD.Alerts.Text == "SD card is invalid" || ncPOD.Alerts.Text == "Machine is operational");
             if (ncPOD.Alerts.Text == "SD card is invalid") ncPOD.Alerts.MenuItems[0].PerformClick();
@@ -101,14 +102,16 @@ namespace Tests
         }
 
         /// <summary>
-        /// Answers the message boxes that other threads show.
+        /// Closes the message boxes that are open; false if there were none.
         /// </summary>
-        internal static void closeMessageBoxes()
+        internal static bool closeMessageBoxes()
         {
-            foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToArray())
+            Form[] boxes = Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToArray();
+            foreach (Form box in boxes)
             {
-                open.BeginInvoke(new MethodInvoker(open.Close));
+                box.BeginInvoke(new MethodInvoker(box.Close));
             }
+            return boxes.Length > 0;
         }
     }
 }

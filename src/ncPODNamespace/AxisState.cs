@@ -116,6 +116,10 @@ namespace ncPODNamespace {
 
     private StepCompiler stepCompiler = new StepCompiler();
 
+    internal void resetStepCompiler() {
+      stepCompiler = new StepCompiler();
+    }
+
     internal void compilerMoveTo(double x) {
       stepCompiler.moveTo(x);
     }

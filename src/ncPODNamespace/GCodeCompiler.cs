@@ -158,7 +158,12 @@ namespace ncPODNamespace
             doubleExtentsMax = new double[machine.Axes.Length];
             doubleExtentsMin = new double[machine.Axes.Length];
             foreach (AxisState ax in machine.Axes)
+            {
                 extents[ax.Id] = new Extent();
+                // The card's file runs from wherever the machine is, so each compile counts its
+                // steps from zero.
+                ax.resetStepCompiler();
+            }
 
             // Forward slashes and surrounding quotes keep paths with backslashes or spaces intact
             // on the interpreter's command line.

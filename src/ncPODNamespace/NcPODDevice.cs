@@ -160,6 +160,9 @@ namespace ncPODNamespace
                 buffer.add(command.axes[id]);
             }
             commandEndpoint.write(buffer.ByteArray);
+            // The status answering a command carries its sequence number, so what follows a
+            // command never reads a status from before it.
+            readStatus();
         }
 
         internal void sendSimpleCommand(usbCommandEnum commandEnum)

@@ -111,8 +111,6 @@ namespace ncPODNamespace
 			NcPODCommand c = new NcPODCommand(usbCommandEnum.USBRUNFILE);
 			c.xAxis = SdCard.PartFile.blocksReservedForHeader;
 			machine.ncPOD.sendCommand(c);
-			// Read now, so the wait below sees the run that has just started.
-			machine.ncPOD.readStatus();
 			// The run lasts through pauses and host-macro waits, until the file ends.
 			do
 			{

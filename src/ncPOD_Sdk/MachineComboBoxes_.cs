@@ -676,7 +676,6 @@ namespace ncPOD_Sdk
 
         internal DebugControl()
         {
-            ncPOD.StatusChanged += new ActionHandler(statusChanged);        
             initialize();
         }
 

@@ -226,7 +226,7 @@ namespace UsbLibrary
         private static void writeStatus(byte[] b)
         {
             b[0] = (byte)(loaderMode ? 1 : 2);
-            writeLE(b, 1, 1234567, 4);        // hardware serial number
+            writeLE(b, 1, 1234567, 4);          // hardware serial number
             if (loaderMode)
             {
                 writeLE(b, 5, 20110101, 4);     // loader installation date
