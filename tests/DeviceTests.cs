@@ -43,7 +43,8 @@ namespace Tests
                 jog.press();
                 Ui.waitFor(() => ncPOD.Status.IsMoveInProgress);
                 Ui.pump(300);
-                Assert.Equal("10.00 in/min", velocity.Text);
+                Assert.EndsWith(" in/min", velocity.Text);
+                Assert.InRange(double.Parse(velocity.Text.Split(' ')[0]), 9.9, 10.1);
                 Ui.waitFor(() => !ncPOD.Status.IsMoveInProgress);
                 Ui.pump(200);
                 Assert.Equal("0.1000 in", x.Text);

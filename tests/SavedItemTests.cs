@@ -21,9 +21,9 @@ namespace Tests
                 Assert.Equal(4, reloaded.Axes.Length);
                 combo.SelectedItem = "Four axes";
                 Assert.Equal(4, ncPOD.Axes.Length);
-                combo.SelectedItem = "Factory Settings";
-                Assert.Equal(3, ncPOD.Axes.Length);
                 ncPOD.definitions["Four axes"].delete();
+                Assert.Equal("Factory Settings", ncPOD.Definition.Name);
+                Assert.Equal(3, ncPOD.Axes.Length);
                 Assert.Equal(new[] { "Factory Settings" }, new MachineDefinitionsCollection(Ui.file("machine_definitions.dat")).Names.ToArray());
                 combo.RemoveDependencies();
             });
