@@ -88,7 +88,6 @@ namespace ncPODNamespace
             if (IsLoaderMode)
             {
                 sendSimpleCommand(usbCommandEnum.USBRUNMODE);
-                readStatus();
             }
         }
 
@@ -104,7 +103,6 @@ namespace ncPODNamespace
         internal void enterLoaderMode()
         {
             sendSimpleCommand(usbCommandEnum.USBBOOTMODE);
-            readStatus();
         }
 
         internal void close()
