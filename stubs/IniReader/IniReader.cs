@@ -29,11 +29,6 @@ namespace Org.Mentalis.Files
             Write(Section, key, value.ToString());
         }
 
-        public void Write(string section, string key, int value)
-        {
-            Write(section, key, value.ToString());
-        }
-
         public void Write(string section, string key, string value)
         {
             List<string> lines = File.Exists(fileName) ? new List<string>(File.ReadAllLines(fileName)) : new List<string>();
