@@ -188,17 +188,31 @@ namespace Tests
         }
 
         [Fact]
-        public void moveToHomeSwitches()
+        public void zeroingOutsideAMoveNeedsHomingAndHomingMakesTheMachineOperational()
         {
             Ui.run(delegate
             {
                 Ui.operational();
-                ncPOD.doAction(null, () => ncPOD.Commands.Jog.Start(new[] { 500, -600, 700 }, 20000));
-                Ui.waitFor(() => ncPOD.Axes[2].CurrentSteps == 700);
-                ncPOD.Commands.MoveToHomeSwitches.StepsPerSecond = 20000;
-                ncPOD.doAction(null, ncPOD.Commands.MoveToHomeSwitches.Run);
-                Ui.waitFor(() => !ncPOD.Commands.MoveToHomeSwitches.IsRunning);
-                Assert.Equal(new[] { 0, 0, 0 }, new[] { ncPOD.Axes[0].CurrentSteps, ncPOD.Axes[1].CurrentSteps, ncPOD.Axes[2].CurrentSteps });
+                ncPOD.IsHomeMonitored = true;
+                try
+                {
+                    ncPOD.doAction(null, () => ncPOD.Commands.Jog.Start(new[] { 500, -600, 700 }, 20000));
+                    Ui.waitFor(() => ncPOD.Axes[2].CurrentSteps == 700);
+                    Ui.pump(200);
+                    Assert.Equal("Machine is operational", ncPOD.Alerts.Text);
+                    ncPOD.doAction(null, ncPOD.Commands.Jog.ZeroCoordinates);
+                    Ui.waitFor(() => ncPOD.Alerts.Text == "Machine is ready to be homed");
+                    ncPOD.doAction(null, () => ncPOD.Commands.Jog.Start(new[] { 500, -600, 700 }, 20000));
+                    Ui.waitFor(() => ncPOD.Axes[2].CurrentSteps == 700);
+                    ncPOD.Commands.MoveToHomeSwitches.StepsPerSecond = 20000;
+                    ncPOD.doAction(null, ncPOD.Commands.MoveToHomeSwitches.Run);
+                    Ui.waitFor(() => ncPOD.Alerts.Text == "Machine is operational");
+                    Assert.Equal(new[] { 0, 0, 0 }, new[] { ncPOD.Axes[0].CurrentSteps, ncPOD.Axes[1].CurrentSteps, ncPOD.Axes[2].CurrentSteps });
+                }
+                finally
+                {
+                    ncPOD.IsHomeMonitored = false;
+                }
             });
         }
 

@@ -225,6 +225,7 @@ namespace ncPODNamespace
         command.velocity = stepsPerSecond;
         ncPOD.sendCommand(command);
         waitForMoveDone();
+        Status.IsHomed = true;
       }
 
 
