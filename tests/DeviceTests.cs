@@ -105,6 +105,13 @@ namespace Tests
                 ncPOD.FRO = 60;
                 Assert.Equal(60, ncPOD.FRO);
                 Assert.True(Ui.logged(from, "USBOVERRIDE x 0 velocity 116"));
+                PressableJogButton jog = new PressableJogButton { AxisId = AxisId.Axis0, Distance = "0.1 in", Velocity = "10 in/min" };
+                MachineVelocityLabel velocity = new MachineVelocityLabel();
+                jog.press();
+                Ui.waitFor(() => ncPOD.Status.IsMoveInProgress);
+                Ui.pump(300);
+                Assert.InRange(double.Parse(velocity.Text.Split(' ')[0]), 10 * 0.6 - 0.1, 10 * 0.6 + 0.1);
+                Ui.waitFor(() => !ncPOD.Status.IsMoveInProgress);
                 ncPOD.FRO = 150;
                 Assert.Equal(100, ncPOD.FRO);
                 Assert.True(Ui.logged(from, "USBOVERRIDE x 0 velocity 249"));

@@ -13,6 +13,7 @@ namespace UsbLibrary
         private static readonly object sync = new object();
         private static readonly Stopwatch clock = Stopwatch.StartNew();
         private static long simulatedMs;
+        private static double programMs;    // advances by the override fraction each millisecond
         private static string lastError = "";
 
         // Controller state, kept across open/close.
@@ -168,6 +169,8 @@ namespace UsbLibrary
 
         private static void stepOneMs()
         {
+            long wholeProgramMs = (long)programMs;
+            programMs += speedScale;
             if (paused)
                 return;
             if (delayMs > 0)
@@ -181,7 +184,7 @@ namespace UsbLibrary
                 else
                     position[i] += Math.Sign(distance) * step;
             }
-            if (running && !waiting)
+            if (running && !waiting && (long)programMs > wholeProgramMs)
                 runRecord();
         }
 
@@ -239,7 +242,7 @@ namespace UsbLibrary
                 moving |= position[i] != target[i];
             int stat = (latched ? 0 : 0x0001) | (paused ? 0x0008 : 0) | (running ? 0x0010 : 0)
                 | (interpolating ? 0x0020 : 0) | (moving ? 0x0040 : 0) | 0x0080 | (waiting ? 0x0200 : 0);
-            writeLE(b, 5, running ? runSynch : (uint)simulatedMs, 4);
+            writeLE(b, 5, running ? runSynch : (uint)programMs, 4);
             b[9] = outio;
             writeLE(b, 11, (uint)stat, 2);
             b[13] = ack;
