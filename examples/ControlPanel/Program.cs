@@ -25,6 +25,7 @@ namespace ControlPanel
                 panel.Controls.Add(new CoordinateLabel { AxisId = axis, Width = 110 });
                 panel.Controls.Add(new CoordinateLabel { AxisId = axis, CoordinateStyle = CoordinateStyle.PartCoordinates, Width = 110 });
             }
+            panel.Controls.Add(new CoordinateLabel { AxisId = AxisId.Axis2, CoordinateStyle = CoordinateStyle.OffsetCoordinates, Width = 110 });
             panel.Controls.Add(new MachineVelocityLabel { Width = 130 });
             panel.SetFlowBreak(panel.Controls[panel.Controls.Count - 1], true);
             addJogButton(panel, "X+", AxisId.Axis0, "0.5 in", JogStyle.Discrete);
