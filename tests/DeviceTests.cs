@@ -16,6 +16,18 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Jogs X by 0.1 in at 10 in/min and reads the velocity label while the axis moves.
+        /// </summary>
+        private static double jogVelocity(MachineVelocityLabel velocity)
+        {
+            new PressableJogButton { AxisId = AxisId.Axis0, Distance = "0.1 in", Velocity = "10 in/min" }.press();
+            Ui.waitFor(() => ncPOD.Status.IsMoveInProgress);
+            Ui.pump(300);
+            Assert.EndsWith(" in/min", velocity.Text);
+            return double.Parse(velocity.Text.Split(' ')[0]);
+        }
+
         [Fact]
         public void enablingConnectsAndAnUnreadableCardIsErased()
         {
@@ -37,14 +49,9 @@ namespace Tests
             Ui.run(delegate
             {
                 Ui.operational();
-                PressableJogButton jog = new PressableJogButton { AxisId = AxisId.Axis0, Distance = "0.1 in", Velocity = "10 in/min" };
                 CoordinateLabel x = new CoordinateLabel { AxisId = AxisId.Axis0 };
                 MachineVelocityLabel velocity = new MachineVelocityLabel();
-                jog.press();
-                Ui.waitFor(() => ncPOD.Status.IsMoveInProgress);
-                Ui.pump(300);
-                Assert.EndsWith(" in/min", velocity.Text);
-                Assert.InRange(double.Parse(velocity.Text.Split(' ')[0]), 9.9, 10.1);
+                Assert.InRange(jogVelocity(velocity), 9.9, 10.1);
                 Ui.waitFor(() => !ncPOD.Status.IsMoveInProgress);
                 Ui.pump(200);
                 Assert.Equal("0.1000 in", x.Text);
@@ -105,12 +112,7 @@ namespace Tests
                 ncPOD.FRO = 60;
                 Assert.Equal(60, ncPOD.FRO);
                 Assert.True(Ui.logged(from, "USBOVERRIDE x 0 velocity 116"));
-                PressableJogButton jog = new PressableJogButton { AxisId = AxisId.Axis0, Distance = "0.1 in", Velocity = "10 in/min" };
-                MachineVelocityLabel velocity = new MachineVelocityLabel();
-                jog.press();
-                Ui.waitFor(() => ncPOD.Status.IsMoveInProgress);
-                Ui.pump(300);
-                Assert.InRange(double.Parse(velocity.Text.Split(' ')[0]), 10 * 0.6 - 0.1, 10 * 0.6 + 0.1);
+                Assert.InRange(jogVelocity(new MachineVelocityLabel()), 10 * 0.6 - 0.1, 10 * 0.6 + 0.1);
                 Ui.waitFor(() => !ncPOD.Status.IsMoveInProgress);
                 ncPOD.FRO = 150;
                 Assert.Equal(100, ncPOD.FRO);
