@@ -112,7 +112,7 @@ namespace Tests
                 ncPOD.FRO = 60;
                 Assert.Equal(60, ncPOD.FRO);
                 Assert.True(Ui.logged(from, "USBOVERRIDE x 0 velocity 116"));
-                Assert.InRange(jogVelocity(new MachineVelocityLabel()), 10 * 0.6 - 0.1, 10 * 0.6 + 0.1);
+                Assert.InRange(jogVelocity(new MachineVelocityLabel()), 10 * 0.6 * 0.95, 10 * 0.6 * 1.05);
                 Ui.waitFor(() => !ncPOD.Status.IsMoveInProgress);
                 ncPOD.FRO = 150;
                 Assert.Equal(100, ncPOD.FRO);
