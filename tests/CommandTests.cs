@@ -223,14 +223,14 @@ namespace Tests
             {
                 Ui.operational();
                 ncPOD.PartLocationLocked = true;
-                ncPOD.Axes[0].PartLocationInMm = 1;
+                ncPOD.Axes[0].PartLocationInMm = 0.7 * 25.4;
                 ncPOD.Axes[1].PartLocationInMm = 0.5;
                 ncPOD.Axes[2].PartLocationInMm = -0.5;
                 ncPOD.Commands.MoveToPartLocation.StepsPerSecond = 20000;
                 ncPOD.doAction(null, ncPOD.Commands.MoveToPartLocation.Run);
                 Ui.waitFor(() => !ncPOD.Commands.MoveToPartLocation.IsRunning);
                 Ui.pump(200);
-                Assert.Equal(1, mm(0), 2);
+                Assert.Equal(28000, ncPOD.Axes[0].CurrentSteps);
                 Assert.Equal(0.5, mm(1), 2);
                 Assert.Equal(-0.5, mm(2), 2);
                 Assert.True(ncPOD.Commands.UnlockPartPosition.IsReady);

@@ -57,6 +57,8 @@ namespace Tests
                 Assert.Equal("0.1000 in", x.Text);
                 Assert.Equal(4000, ncPOD.Axes[0].CurrentSteps);
                 Assert.Equal("0.00 in/min", velocity.Text);
+                new PressableJogButton { AxisId = AxisId.Axis0, Distance = "0.03 in", Velocity = "10 in/min" }.press();
+                Ui.waitFor(() => ncPOD.Axes[0].CurrentSteps == 5200, 3000);
             });
         }
 

@@ -18,13 +18,13 @@ namespace Tests
                 int from = ncPOD.Log.NextSerialNumber;
                 ncPOD.doAction(null, () => ncPOD.loadScript(
                     "function scriptLoaded() {\n" +
-                    "  ncPOD.absoluteMove('0.1 in', '', '', '', '', '');\n" +
+                    "  ncPOD.absoluteMove('0.7 in', '', '', '', '', '');\n" +
                     "  ncPOD.relativeMove('', '0.05 in', '', '', '', '');\n" +
                     "  ncPOD.delay(200);\n" +
                     "  ncPOD.log('tool ' + ncPOD.tool(2).Name);\n" +
                     "}\n" +
                     "function macro1() { ncPOD.log('first script'); }\n"));
-                Assert.Equal(4000, ncPOD.Axes[0].CurrentSteps);
+                Assert.Equal(28000, ncPOD.Axes[0].CurrentSteps);
                 Assert.Equal(2000, ncPOD.Axes[1].CurrentSteps);
                 Assert.True(Ui.logged(from, "USBDELAY x 200"));
                 Assert.True(Ui.logged(from, "tool 2"));

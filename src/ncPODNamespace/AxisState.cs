@@ -139,9 +139,9 @@ namespace ncPODNamespace {
 
     public string OffsetPositionInEnteredUnitsString {
       get {
-        // This is position minus (position minus tool length offset), so it shows only the offset
-        // itself, which is non-zero only on axis 2 when a tool is set.
-        return doubleInUnitsString(PositionInMm - OffsetPositionInMm);
+        // The position less the tool length offset, which is non-zero only on axis 2 when a tool
+        // is set.
+        return doubleInUnitsString(OffsetPositionInMm);
       }
     }
 

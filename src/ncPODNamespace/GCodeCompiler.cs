@@ -248,7 +248,7 @@ namespace ncPODNamespace
                     pos.positions = new double[machine.Axes.Length];
                     foreach (AxisState axis in machine.Axes)
                     {
-                        double d = double.Parse(posS[axis.Id]);
+                        double d = double.Parse(posS[axis.Id], System.Globalization.CultureInfo.InvariantCulture);
                         pos.positions[axis.Id] = d * (double)(DoubleWithUnitProperty)axis.Definition.StepPerMm;
                         // Min and max start at zero, so the recorded extents always include the
                         // origin.
@@ -301,6 +301,7 @@ namespace ncPODNamespace
             }
             if (command != null) return true;
             if (result != null) throw new System.ApplicationException(string.Format("compile {0}", result));
+            process.WaitForExit();
             if (process.ExitCode != 0) throw new System.ApplicationException("compile was not successful");
             return false;
         }

@@ -186,13 +186,13 @@ namespace ncPODNamespace
         NcPODCommand command = new NcPODCommand(usbCommandEnum.USBLINEARPOSITIONMOVEXYZABC);
         // X and Y move first, and the loop waits for them to finish. Only then is Z moved, reusing
         // the same command, which still holds the X and Y targets.
-        command.axes[0] = (int)(Axes[0].PartLocationInMm * Axes[0].Definition.StepPerMm);
-        command.axes[1] = (int)(Axes[1].PartLocationInMm * Axes[1].Definition.StepPerMm);
+        command.axes[0] = (int)Math.Round(Axes[0].PartLocationInMm * Axes[0].Definition.StepPerMm);
+        command.axes[1] = (int)Math.Round(Axes[1].PartLocationInMm * Axes[1].Definition.StepPerMm);
         command.velocity = stepsPerSecond;
         ncPOD.sendCommand(command);
         waitForMoveDone();
 
-        command.axes[2] = (int)(Axes[2].PartLocationInMm * Axes[2].Definition.StepPerMm);
+        command.axes[2] = (int)Math.Round(Axes[2].PartLocationInMm * Axes[2].Definition.StepPerMm);
         command.velocity = stepsPerSecond;
         ncPOD.sendCommand(command);
         waitForMoveDone();
@@ -507,7 +507,7 @@ namespace ncPODNamespace
          //address of first line of image in memory
          IntPtr ptr1 = data1.Scan0;							
 
-         int numBytes = ((bmp.Width+4)*bmp.Height);
+         int numBytes = data1.Stride*bmp.Height;
          byte[] rgb = new byte[numBytes];
          System.Runtime.InteropServices.Marshal.Copy(ptr1,rgb,0,numBytes);
          bmp.UnlockBits(data1);
@@ -521,7 +521,7 @@ namespace ncPODNamespace
             percentComplete = (row * 100) /rgb.GetLength(0);
          
             // The first two bytes of a record form a big-endian line number. A value of zero skips
-            // filling the data buffer.
+            // the record without filling the data buffer.
             newLine = (ushort)(rgb[row]*256);
             newLine += rgb[row+1];
 
@@ -539,6 +539,8 @@ namespace ncPODNamespace
                   }
                   row = row + 2;
                }
+            } else {
+               row = row + 576;
             } //end of if newLine > 0
 
             // Only line numbers from 0xc000 to 0xfe00 are burnt. Other records are skipped, apart
@@ -591,6 +593,8 @@ namespace ncPODNamespace
             Image image =  Image.FromStream(verstream);
 
             WriteImage(image);
+            image.Dispose();
+            verstream.Dispose();
             // Reconnects after the burn so the device is opened again in its new mode.
             this.ncPOD.close();
             this.ncPOD.connect();

@@ -36,9 +36,8 @@ namespace ncPODNamespace
 			axes = new EnabledProperty[another.axes.Length];
 			for (int i = 0; i < axes.Length; i++)
 			{
-				// These wrappers are built with EnabledProperty's single-argument constructor,
-				// which takes another as the inner property. So a copy nests its source rather
-				// than cloning it, and it starts disabled.
+				// Overload resolution picks EnabledProperty's copy constructor, so each wrapper is
+				// cloned with its inner value and enabled flag.
 				axes[i] = new EnabledProperty(another.axes[i]);
 			}
 			delay = new EnabledProperty(another.delay);
@@ -89,8 +88,8 @@ namespace ncPODNamespace
 			double[] moveTo = new double[6];
 			foreach (int a in NcPODDevice.AxisIds)
 			{
-				// An axis that is unused or blank becomes 0 mm. For a relative move that means no
-				// motion, but for an absolute move it means moving to 0.
+				// An axis that is unused or blank becomes 0 mm, so a relative move leaves it where it
+				// is; an absolute move keeps its current steps below.
 				moveTo[a] = axes[a].NotUsed ? 0 : (double)((Mm)axes[a].InnerProperty.InnerProperty);
 				if (!axes[a].NotUsed && relativeToPart) moveTo[a] += machine.Axes[a].PartLocationInMm - machine.Axes[a].PositionInMm;
 			}
@@ -98,11 +97,14 @@ namespace ncPODNamespace
 			NcPODCommand c = new NcPODCommand((usbCommandEnum)com);
 			foreach (AxisState axis in machine.Axes)
 			{
-				// Converts mm to steps and truncates toward zero. For example, 1.23456 mm at 10000
-				// step/mm gives 12345 steps.
-				c.axes[axis.Id] = (int)(moveTo[axis.Id] * (double)(StepPerMm)axis.Definition.StepPerMm);
+				// Converts mm to the nearest step. For example, 1.23456 mm at 10000 step/mm gives
+				// 12346 steps.
+				c.axes[axis.Id] = axes[axis.Id].NotUsed && com == usbCommandEnum.USBLINEARPOSITIONMOVEXYZABC ? axis.CurrentSteps : (int)Math.Round(moveTo[axis.Id] * (double)(StepPerMm)axis.Definition.StepPerMm);
 			}
-			c.velocity = 15000;
+			// The velocity is turned into steps/s with the first axis's step ratio; a velocity left
+			// at zero keeps 15000 steps/s.
+			double mmPerSec = (double)(MmPerSec)velocity.InnerProperty;
+			c.velocity = mmPerSec > 0 ? (int)(mmPerSec * (double)(StepPerMm)machine.Axes[0].Definition.StepPerMm) : 15000;
 			machine.ncPOD.sendCommand(c);
 			machine.waitForMoveDone();
 		}

@@ -55,8 +55,8 @@ namespace ncPODNamespace
             return max;
          }
 
-         // Setting a max below the current min pulls min down to it, so the extent collapses to
-         // that single value. Both names then refer to the same Mm object.
+         // Setting a max below the current min pulls min down to a copy of it, so the extent
+         // collapses to that single value.
          set
          {
             max = value;
@@ -64,7 +64,7 @@ namespace ncPODNamespace
             // count as equal and do not trigger the clamp.
             if ((float)min > (float)max)
             {
-               min = max;
+               min = new Mm(max);
             }
          }
       }
@@ -76,14 +76,13 @@ namespace ncPODNamespace
             return min;
          }
 
-         // Setting a min above the current max raises max to it, and both names then refer to the
-         // same Mm object.
+         // Setting a min above the current max raises max to a copy of it.
          set
          {
             min = value;
             if ((float)min > (float)max)
             {
-               max = min;
+               max = new Mm(min);
             }
          }
       }

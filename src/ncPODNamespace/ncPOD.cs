@@ -540,9 +540,9 @@ namespace ncPODNamespace
 			set
 			{
 				// No space is placed before the unit, but parse allows optional whitespace, so
-				// "12.5000000000mm" still parses. The format uses the current culture, so a
-				// culture with a comma decimal separator would fail the regex.
-				FormattedString = String.Format("{0:F10}", value) + unitString;
+				// "12.5000000000mm" still parses. The invariant culture keeps the dot that parse
+				// expects.
+				FormattedString = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F10}", value) + unitString;
 			}
 		}
 
@@ -559,7 +559,7 @@ namespace ncPODNamespace
 			enteredUnitString = m.Groups[4].Captures[0].ToString().ToLower();
 
 			// Converts to the base unit. For example, "2 in" gives 2 × 25.4 = 50.8 mm.
-			quantity = double.Parse(quantityStr) * conversionFactorForUnitString(enteredUnitString);
+			quantity = double.Parse(quantityStr, System.Globalization.CultureInfo.InvariantCulture) * conversionFactorForUnitString(enteredUnitString);
 
 			// The display keeps the number and unit exactly as entered, with the unit lowercased.
 			formattedString = quantityStr + " " + enteredUnitString;

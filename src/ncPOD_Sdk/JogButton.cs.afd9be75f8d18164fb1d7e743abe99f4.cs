@@ -31,7 +31,7 @@ namespace ncPOD_Sdk
             // jog fraction, cast to ushort, e.g. 10 mm/s at 400 steps/mm and fraction 0.5 gives
             // 2000.
             int[] jogDistanceArray = new int[ncPOD.Axes.Length];
-            jogDistanceArray[Axis.Id] = (int) jogDistance;
+            jogDistanceArray[Axis.Id] = (int) System.Math.Round(jogDistance);
             double setVelocity = (double)velocity * (double)Axis.Definition.StepPerMm * ncPOD.JogVelocityFraction;
             ncPOD.Commands.Jog.Start(jogDistanceArray, (ushort)setVelocity);
         }

@@ -172,6 +172,7 @@ namespace ncPOD_Sdk
                             e.Cancel        = true;
                         }
                     }
+                    closing             = false;
                 };
             dialog.TopMost      = true;
             dialog.Show();
@@ -283,8 +284,8 @@ namespace ncPOD_Sdk
             set { permitChangesToFactorySettings = value; }
         }
         /// <summary>
-        /// Shared by every edit dialog this control opens; it is set on Save or Discard and never
-        /// reset here.
+        /// Shared by every edit dialog this control opens; it is set on Save or Discard and reset
+        /// once the close it marks has run.
         /// </summary>
         private bool                closing                 = false;
         internal ncPODNamespace.SaveableItem    selectedObject;

@@ -25,7 +25,7 @@ namespace ncPOD_Sdk
 
             NcPODCommand c = new NcPODCommand(com);
             foreach (AxisState i in ncPOD.machine.Axes) {
-                c.axes[i.Id] = (int)(axes[i.Id] * (double)(DoubleWithUnitProperty)i.Definition.StepPerMm);
+                c.axes[i.Id] = (int)System.Math.Round(axes[i.Id] * (double)(DoubleWithUnitProperty)i.Definition.StepPerMm);
             }
             // Every macro move uses this fixed velocity, whatever the jog or feed settings are.
             c.velocity = 15000;
