@@ -9,7 +9,7 @@ namespace ncPODNamespace {
   public class Axes {
     internal Axes(Machine setMachine) {
       machine = setMachine;
-      axes = new AxisState[6];
+      axes = new AxisState[Machine.MaxNumberOfAxes];
       for (int ix = 0; ix < axes.Length; ix++) {
         axes[ix] = new AxisState(machine, ix);
       }
@@ -174,7 +174,7 @@ namespace ncPODNamespace {
       get {
         // Steps divided by step/mm gives mm, for example 40000 steps at about 1574.8 step/mm gives
         // about 25.4 mm.
-        return currentSteps / (StepPerMm)Definition.StepPerMm;
+        return currentSteps / Definition.StepPerMm;
       }
     }
 

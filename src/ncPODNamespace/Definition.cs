@@ -96,8 +96,8 @@ namespace ncPODNamespace {
     /// case-sensitively). Six matches the fixed size of the runtime Axes state array.
     /// </summary>
     private static void validateAxisDefinitions(Axis[] value) {
-      if (value.Length < 1 || value.Length > 6) {
-        throw new ArgumentOutOfRangeException("Number Of Axes", value.Length, string.Format("Number of axes must be between {0} and {1}", 1, 6));
+      if (value.Length < Machine.MinNumberOfAxes || value.Length > Machine.MaxNumberOfAxes) {
+        throw new ArgumentOutOfRangeException("Number Of Axes", value.Length, string.Format("Number of axes must be between {0} and {1}", Machine.MinNumberOfAxes, Machine.MaxNumberOfAxes));
       }
       Dictionary<string, bool> names = new Dictionary<string, bool>();
       foreach (Axis axis in value) {
@@ -117,7 +117,7 @@ namespace ncPODNamespace {
       }
       set {
         displayNumberOfDecimalPlaces = value;
-        // For example, 4 gives "{0:F4} {1}", so 1.5 and "in" format as "1.50000"-style fixed
+        // For example, 4 gives "{0:F4} {1}", so 1.5 and "in" format as "1.5000 in", four fixed
         // decimals followed by the unit; the value is placed at slot 0 and the unit at slot 1.
         precisionFormatString = "{0:F" + displayNumberOfDecimalPlaces.ToString() + "} {1}";
       }

@@ -108,7 +108,7 @@ namespace ncPODNamespace
    /// Enumerated type of commands that appear in the sd card.
    /// 
    /// Tricky to match to host command set: for example, there are at least two different
-   /// 101 commands for host and sd card: LinearPositionMoveXYZ and
+   /// 101 commands for host and sd card: LinearPositionMoveABC and
    /// LinearPositionMoveXYZABC, so there's no way to have one-to-one relationship between
    /// the two command sets. sdCommandEnum is based on information in the Machine Controller
    /// Interface Specification 2011-11-21, Revision 9.  It's not clear that this table has
@@ -143,7 +143,7 @@ namespace ncPODNamespace
       SDOUTPUT_PWM = 176,
       SDWAITFORINPUT = 181,
       /// <summary>
-      /// The entries from 182 onward have no ACK counterpart in AckEnum.
+      /// This entry has no ACK counterpart in AckEnum.
       /// </summary>
       SDWAITFORHOSTMACRO = 182,
       /// <summary>

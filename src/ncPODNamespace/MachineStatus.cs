@@ -193,7 +193,7 @@ namespace ncPODNamespace
 
         private StatusEnum          statBits(StatusEnum    mask)
         {
-            return (StatusEnum)(((UInt16)this.machine.ncPOD.firmwareStatus.stat) & (UInt16)mask);
+            return this.machine.ncPOD.firmwareStatus.stat & mask;
         }
 
         /// <summary>

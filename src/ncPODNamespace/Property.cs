@@ -280,7 +280,7 @@ namespace ncPODNamespace
 			if (!m.Success) throw new ArgumentOutOfRangeException(
 				"Input", input, "Should be integer N");
 
-			String intStr = (String)m.Groups[1].Captures[0].ToString();
+			String intStr = m.Groups[1].Captures[0].ToString();
 			integer = int.Parse(intStr);
 			formattedString = intStr;
 		}
@@ -397,7 +397,7 @@ namespace ncPODNamespace
 
 		internal static double in_to_mm(double inches)
 		{
-			return (inches * 25.4);
+			return (inches * Machine.MillimetersPerInch);
 		}
 	}
 
@@ -555,7 +555,7 @@ namespace ncPODNamespace
 			if (!m.Success) throw new ArgumentOutOfRangeException(
 				"Input", input, "Should be N " + allUnitsString());
 
-			String quantityStr = (String)m.Groups[1].Captures[0].ToString();
+			String quantityStr = m.Groups[1].Captures[0].ToString();
 			enteredUnitString = m.Groups[4].Captures[0].ToString().ToLower();
 
 			// Converts to the base unit. For example, "2 in" gives 2 × 25.4 = 50.8 mm.
@@ -575,7 +575,7 @@ namespace ncPODNamespace
 			:
 			base("mm")
 		{
-			addConversion(new Conversion("in", 25.4));
+			addConversion(new Conversion("in", Machine.MillimetersPerInch));
 		}
 
 		internal Mm(Mm another)
@@ -598,10 +598,10 @@ namespace ncPODNamespace
 			:
 			base("mm/s")
 		{
-			addConversion(new Conversion("in/s", 25.4));
+			addConversion(new Conversion("in/s", Machine.MillimetersPerInch));
 			// 1 mm/min is 1/60 mm/s. For example, 600 mm/min gives 10 mm/s.
 			addConversion(new Conversion("mm/min", 1.0 / 60.0));
-			addConversion(new Conversion("in/min", 25.4 / 60.0));
+			addConversion(new Conversion("in/min", Machine.MillimetersPerInch / 60.0));
 		}
 
 		internal MmPerSec(MmPerSec another)
@@ -623,7 +623,7 @@ namespace ncPODNamespace
 			:
 			base("mm/s/s")
 		{
-			addConversion(new Conversion("in/s/s", 25.4));
+			addConversion(new Conversion("in/s/s", Machine.MillimetersPerInch));
 		}
 
 		internal MmPerSecPerSec(MmPerSecPerSec another)
@@ -672,9 +672,9 @@ namespace ncPODNamespace
 			base("step/mm")
 		{
 			// Per-inch is per 25.4 mm, so 25400 step/in × (1/25.4) = 1000 step/mm.
-			addConversion(new Conversion("step/in", 1 / 25.4));
+			addConversion(new Conversion("step/in", 1 / Machine.MillimetersPerInch));
 
-			// This value is not set from the enclosing MachineDefinition.StepPerMm,
+			// This value is not set from the enclosing Axis.StepPerMm,
 			// but only as a default, in case it isn't set.
 			FormattedString = "10000 step/mm";
 		}
