@@ -320,8 +320,7 @@ namespace ncPOD_Sdk
             cms.Items.Add("Create new definition", null,
                           delegate (object sender2, EventArgs e2) {
                               ncPOD.doAction(this, delegate () {
-                                  ncPODNamespace.SaveableItem newItem = collection.createNewItem();
-                                  editObject(newItem,
+                                  editObject(collection.createNewItem(),
                                       new ActionHandler(delegate()
                                           {
                                               // After saving a new definition, it becomes the
@@ -612,7 +611,7 @@ namespace ncPOD_Sdk
     }
 
         /// <summary>
-        /// Used to indicate progress of a script being launched.
+        /// Shows the progress of a firmware update, compile, SD card run or template run.
         /// </summary>
     public class MachineToolStripProgressBar : ToolStripProgressBar
     {

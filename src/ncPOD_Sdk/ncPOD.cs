@@ -192,7 +192,7 @@ namespace ncPOD_Sdk
             internal set { ncPOD.machine.Tool = value; }
         }
 
-        // Pass-throughs to ncPODDevice
+        // Pass-throughs to the machine and its NcPODDevice
         internal static Alerts Alerts {
             get { return machine.Alerts; }
         }

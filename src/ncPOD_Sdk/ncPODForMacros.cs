@@ -11,7 +11,7 @@ namespace ncPOD_Sdk
     public class ncPODForMacros {
         /// <summary>
         /// Each axis string is a length in the Mm unit format; an empty string means 0. Values are
-        /// turned into whole steps with that axis's StepPerMm, e.g. "2.5" at 400 steps/mm gives
+        /// turned into whole steps with that axis's StepPerMm, e.g. "2.5 mm" at 400 steps/mm gives
         /// 1000 steps. Only axes the machine has are sent.
         /// </summary>
         private void move(usbCommandEnum com, string axis0, string axis1, string axis2, string axis3, string axis4, string axis5) {
@@ -24,8 +24,8 @@ namespace ncPOD_Sdk
             axes[5] = axis5 == "" ? 0 : (double)(DoubleWithUnitProperty)new Mm().fromString(axis5);
 
             NcPODCommand c = new NcPODCommand(com);
-            foreach (AxisState i in ncPOD.machine.Axes) {
-                c.axes[i.Id] = (int)System.Math.Round(axes[i.Id] * (double)(DoubleWithUnitProperty)i.Definition.StepPerMm);
+            foreach (AxisState axis in ncPOD.machine.Axes) {
+                c.axes[axis.Id] = (int)System.Math.Round(axes[axis.Id] * (double)axis.Definition.StepPerMm);
             }
             // Every macro move uses this fixed velocity, whatever the jog or feed settings are.
             c.velocity = 15000;

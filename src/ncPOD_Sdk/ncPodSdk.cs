@@ -58,11 +58,11 @@ namespace ncPOD_Sdk
    /// styles of jog switches, we introduce an enum for that flavor.</summary>
    public enum JogStyle
    {
-      /// <summary>If you go off the switch, the motion stops.</summary>
-      Discrete,
-
       /// <summary>Motion begins when you turn the switch, but once begun you may move
       /// the switch off center, and motion will go on until stopped.</summary>
+      Discrete,
+
+      /// <summary>If you go off the switch, the motion stops.</summary>
       Momentary
    }
 
