@@ -9,7 +9,8 @@ using System.Windows.Forms;
     public class Alerts
     {
         /// <summary>
-        /// Rebuilds the menu only when the text changes for the alerts that carry actions, so menu
+        /// Rebuilds the menu only when the text changes for the alerts that carry actions
+        /// (all but firmware initialization), so menu
         /// items already handed to the UI are not replaced on every poll.
         /// </summary>
         internal void determineTextAndColor()

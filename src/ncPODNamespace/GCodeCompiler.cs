@@ -10,12 +10,12 @@ namespace ncPODNamespace
         Compiles gcode in fileName using emc2's rs274 interpreter.  Output is saved to card using SdCardMotionWriter.
     */
 
+    /// <summary>
+    /// Runs the external interpreter on one part program, reads its motion lines from standard
+    /// output and writes them to the card as velocity commands.
+    /// </summary>
     class GCodeCompiler
     {
-        /// <summary>
-        /// Runs the external interpreter on one part program, reads its motion lines from standard
-        /// output and writes them to the card as velocity commands.
-        /// </summary>
         private string fileName;
         private bool debug;
         private System.DateTime compileStartTime;
@@ -86,7 +86,7 @@ namespace ncPODNamespace
         {
             // motion ids track source lines, so e.g. id 50 of 200 lines gives 25; the cast to int
             // and Min keep it within 0 to 100 when ids run past the line count.
-            float percent = (float)motionIdCompleted / (float)totalNumberOfSourceLines * 100;
+            float percent = (float)motionIdCompleted / totalNumberOfSourceLines * 100;
             percentComplete = System.Math.Min((int)percent, 100);
         }
 
@@ -107,9 +107,9 @@ namespace ncPODNamespace
             ir.Write("TOOL_TABLE", "ncPOD.tbl");
 
             ir.Section = "EMCMOT";
-            ir.Write("BASE_PERIOD", (int)1000000L);		//BASE_PERIOD must be nonzero.
-            ir.Write("SERVO_PEIOD", (int)1000000L);
-            ir.Write("TRAJ_PERIOD", (int)10000000L);
+            ir.Write("BASE_PERIOD", 1000000);		//BASE_PERIOD must be nonzero.
+            ir.Write("SERVO_PEIOD", 1000000);
+            ir.Write("TRAJ_PERIOD", 10000000);
 
             ir.Section = "RS274NGC";
             ir.Write("PARAMETER_FILE", "ncpod.var");
@@ -141,8 +141,8 @@ namespace ncPODNamespace
                 ir.Section = "AXIS_" + axis.Id.ToString();
                 ir.Write("TYPE", "LINEAR");
                 ir.Write("UNITS", "1.0");
-                ir.Write("MAX_VELOCITY", ((double)(DoubleWithUnitProperty)axis.Definition.maxVelocity).ToString());
-                ir.Write("MAX_ACCELERATION", ((double)(DoubleWithUnitProperty)axis.Definition.maxAcceleration).ToString());
+                ir.Write("MAX_VELOCITY", ((double)axis.Definition.maxVelocity).ToString());
+                ir.Write("MAX_ACCELERATION", ((double)axis.Definition.maxAcceleration).ToString());
                 ir.Write("BACKLASH", "0.000");
             }
         }
@@ -167,8 +167,7 @@ namespace ncPODNamespace
 
             // Forward slashes and surrounding quotes keep paths with backslashes or spaces intact
             // on the interpreter's command line.
-            string fileNameNow = fileName.Replace('\\', '/');
-            process.StartInfo.Arguments = @"-ini ncpod.ini " + '\u0022' + fileNameNow + '\u0022';
+            process.StartInfo.Arguments = @"-ini ncpod.ini " + '\u0022' + fileName.Replace('\\', '/') + '\u0022';
             // In debug mode output is not redirected and the shell launches the process, so
             // StandardOutput below is only usable when debug is false.
             process.StartInfo.RedirectStandardError = !debug;
@@ -236,9 +235,9 @@ namespace ncPODNamespace
         private bool getCompilerOutput(out CompilerOutput command)
         {
             command = null;
-            string result = null;
+            string errorLine = null;
 
-            while (result == null && !output.EndOfStream && command == null)
+            while (errorLine == null && !output.EndOfStream && command == null)
             {
                 string outString = output.ReadLine();
                 try
@@ -249,7 +248,7 @@ namespace ncPODNamespace
                     foreach (AxisState axis in machine.Axes)
                     {
                         double d = double.Parse(posS[axis.Id], System.Globalization.CultureInfo.InvariantCulture);
-                        pos.positions[axis.Id] = d * (double)(DoubleWithUnitProperty)axis.Definition.StepPerMm;
+                        pos.positions[axis.Id] = d * (double)axis.Definition.StepPerMm;
                         // Min and max start at zero, so the recorded extents always include the
                         // origin.
                         doubleExtentsMin[axis.Id] = System.Math.Min(doubleExtentsMin[axis.Id], d);
@@ -261,7 +260,7 @@ namespace ncPODNamespace
                 catch (System.Exception) { }
                 // An error line ends the loop and is rethrown after it with the interpreter's
                 // message.
-                if (Regex.IsMatch(outString, "^ERROR")) result = outString;
+                if (Regex.IsMatch(outString, "^ERROR")) errorLine = outString;
                 else if (outString == "SPINDLE ON ")
                 {
                     CompilerSpindleOutput s = new CompilerSpindleOutput();
@@ -300,7 +299,7 @@ namespace ncPODNamespace
                 }
             }
             if (command != null) return true;
-            if (result != null) throw new System.ApplicationException(string.Format("compile {0}", result));
+            if (errorLine != null) throw new System.ApplicationException(string.Format("compile {0}", errorLine));
             process.WaitForExit();
             if (process.ExitCode != 0) throw new System.ApplicationException("compile was not successful");
             return false;
@@ -322,9 +321,9 @@ namespace ncPODNamespace
                 int lineCount = 0;
 
                 open(fileName, debug);
-                CompilerOutput output;
+                CompilerOutput command;
                 int countNoLock = 0;
-                while (!requestStop && getCompilerOutput(out output))
+                while (!requestStop && getCompilerOutput(out command))
                 {
                     countNoLock++;
                     // Every 100 outputs the lock is briefly released so the GUI thread can read
@@ -341,10 +340,10 @@ namespace ncPODNamespace
                         System.Threading.Monitor.Enter(machine);
                     }
 
-                    if (output.Type == CompilerOutputEnum.Position)
+                    if (command.Type == CompilerOutputEnum.Position)
                     {
-                        CompilerPositionOutput pos = (CompilerPositionOutput)output;
-                        bool velRegsAreZero = true; ;
+                        CompilerPositionOutput pos = (CompilerPositionOutput)command;
+                        bool velRegsAreZero = true;
                         foreach (AxisState axis in machine.Axes)
                         {
                             axis.compilerMoveTo(pos.positions[axis.Id]);
@@ -365,11 +364,11 @@ namespace ncPODNamespace
                             sdCardWriter.addVelocityCommand(machine.Axes.VelRegs);
                         }
                     }
-                    else if (output.Type == CompilerOutputEnum.Wait)
+                    else if (command.Type == CompilerOutputEnum.Wait)
                     {
-                        sdCardWriter.addWaitCommand(((CompilerWaitOutput)output).statusNumber);
+                        sdCardWriter.addWaitCommand(((CompilerWaitOutput)command).statusNumber);
                     }
-                    else if (output.Type == CompilerOutputEnum.Spindle)
+                    else if (command.Type == CompilerOutputEnum.Spindle)
                     {
                         // A spindle change writes one pending zero-velocity step, giving the
                         // spindle a pause within the idle run already counted.
@@ -396,8 +395,8 @@ namespace ncPODNamespace
             {
                 System.Windows.Forms.MessageBox.Show(err.Message);
                 machine.Log.add(err);
-                // On failure the statistics are cleared; close still runs and still publishes the
-                // extents gathered so far.
+                // On failure the statistics are cleared; close still runs, but positions reach the
+                // extents only after the read loop, so a failure during it publishes zero extents.
                 machine.Status.CompileStatisticsText = "";
             }
             finally
