@@ -18,7 +18,7 @@ namespace ncPODNamespace
 
 		public MacroAction()
 		{
-			axes = new EnabledProperty[6];
+			axes = new EnabledProperty[Machine.MaxNumberOfAxes];
 			foreach (int a in NcPODDevice.AxisIds)
 			{
 				// Each axis coordinate is both enableable and optional, so it can be disabled by
@@ -85,7 +85,7 @@ namespace ncPODNamespace
 
 		private void move(Machine machine, usbCommandEnum com, bool relativeToPart)
 		{
-			double[] moveTo = new double[6];
+			double[] moveTo = new double[Machine.MaxNumberOfAxes];
 			foreach (int a in NcPODDevice.AxisIds)
 			{
 				// An axis that is unused or blank becomes 0 mm, so a relative move leaves it where it
@@ -94,17 +94,17 @@ namespace ncPODNamespace
 				if (!axes[a].NotUsed && relativeToPart) moveTo[a] += machine.Axes[a].PartLocationInMm - machine.Axes[a].PositionInMm;
 			}
 
-			NcPODCommand c = new NcPODCommand((usbCommandEnum)com);
+			NcPODCommand c = new NcPODCommand(com);
 			foreach (AxisState axis in machine.Axes)
 			{
 				// Converts mm to the nearest step. For example, 1.23456 mm at 10000 step/mm gives
 				// 12346 steps.
-				c.axes[axis.Id] = axes[axis.Id].NotUsed && com == usbCommandEnum.USBLINEARPOSITIONMOVEXYZABC ? axis.CurrentSteps : (int)Math.Round(moveTo[axis.Id] * (double)(StepPerMm)axis.Definition.StepPerMm);
+				c.axes[axis.Id] = axes[axis.Id].NotUsed && com == usbCommandEnum.USBLINEARPOSITIONMOVEXYZABC ? axis.CurrentSteps : (int)Math.Round(moveTo[axis.Id] * (double)axis.Definition.StepPerMm);
 			}
 			// The velocity is turned into steps/s with the first axis's step ratio; a velocity left
 			// at zero keeps 15000 steps/s.
 			double mmPerSec = (double)(MmPerSec)velocity.InnerProperty;
-			c.velocity = mmPerSec > 0 ? (int)(mmPerSec * (double)(StepPerMm)machine.Axes[0].Definition.StepPerMm) : 15000;
+			c.velocity = mmPerSec > 0 ? (int)(mmPerSec * (double)machine.Axes[0].Definition.StepPerMm) : 15000;
 			machine.ncPOD.sendCommand(c);
 			machine.waitForMoveDone();
 		}
@@ -338,7 +338,7 @@ namespace ncPODNamespace
 		{
 			get
 			{
-				if (machine.Status.IsOperational && ((StatusEnum)machine.ncPOD.firmwareStatus.stat & StatusEnum.STATFILERUNNING) != 0)
+				if (machine.Status.IsOperational && (machine.ncPOD.firmwareStatus.stat & StatusEnum.STATFILERUNNING) != 0)
 				{
 					// Progress is the ratio of synch to MachiningTime. For example, a synch of 300
 					// against a MachiningTime of 1200 gives 25 percent.
@@ -366,7 +366,7 @@ namespace ncPODNamespace
 			machine.waitForMoveDone();
 
 			NcPODCommand c = new NcPODCommand(usbCommandEnum.USBRUNFILE);
-			c.xAxis = 6;
+			c.xAxis = SdCard.PartFile.blocksReservedForHeader;
 			machine.ncPOD.sendCommand(c);
 			machine.waitForMoveDone();
 			machine.moveToHomeSwitches(stepsPerSecond);
@@ -443,7 +443,7 @@ namespace ncPODNamespace.SdCard
 		internal PartFile(Machine machine)
 		{
 			date = DateTime.Today;
-			motionCommandsStartingAddress = addressOfBlock(6);
+			motionCommandsStartingAddress = addressOfBlock(blocksReservedForHeader);
 			extents = new Extent[machine.Axes.Length];
 			foreach (AxisState axis in machine.Axes)
 			{

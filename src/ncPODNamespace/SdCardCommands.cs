@@ -100,7 +100,7 @@ namespace ncPODNamespace
 		{
 			get
 			{
-				return ((StatusEnum)machine.ncPOD.firmwareStatus.stat & StatusEnum.STATFILERUNNING) != 0;
+				return (machine.ncPOD.firmwareStatus.stat & StatusEnum.STATFILERUNNING) != 0;
 			}
 		}
 
