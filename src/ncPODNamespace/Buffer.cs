@@ -200,16 +200,14 @@ namespace ncPODNamespace {
     internal virtual int getInt24(int index) {
       // Returns a sign-extended 24-bit value, for example bytes 00 00 80 give -8388608. getUInt24
       // casts this to uint, so negative values become large numbers.
-      int value = (byteArray[index]) + (byteArray[index + 1] << BitsPer.BYTE) +
+      return (byteArray[index]) + (byteArray[index + 1] << BitsPer.BYTE) +
         (((sbyte)byteArray[index + 2]) << (2 * BitsPer.BYTE));
-      return value;
     }
 
     internal virtual int getInt32(int index) {
-      int value = (byteArray[index]) + (byteArray[index + 1] << BitsPer.BYTE) +
+      return (byteArray[index]) + (byteArray[index + 1] << BitsPer.BYTE) +
         (byteArray[index + 2] << (2 * BitsPer.BYTE)) +
         (((sbyte)byteArray[index + 3]) << (3 * BitsPer.BYTE));
-      return value;
     }
 
     internal virtual void put(int index, short value) {
@@ -269,17 +267,14 @@ namespace ncPODNamespace {
     }
 
     internal override int getInt24(int index) {
-      int value = (byteArray[index + 2]) + (byteArray[index + 1] << BitsPer.BYTE) +
+      return (byteArray[index + 2]) + (byteArray[index + 1] << BitsPer.BYTE) +
         (((sbyte)byteArray[index]) << (2 * BitsPer.BYTE));
-
-      return value;
     }
 
     internal override int getInt32(int index) {
-      int value = (byteArray[index + 3]) + (byteArray[index + 2] << BitsPer.BYTE) +
+      return (byteArray[index + 3]) + (byteArray[index + 2] << BitsPer.BYTE) +
         (byteArray[index + 1] << (2 * BitsPer.BYTE)) +
         (((sbyte)byteArray[index]) << (3 * BitsPer.BYTE));
-      return value;
     }
 
     protected override void put2Bytes(int index, byte byte0, byte byte1) {

@@ -480,15 +480,13 @@ namespace ncPODNamespace
 
       private bool WriteImage(System.Drawing.Image image)
       {
-         int row = 0; //counter used to index through all rows in order
-         int p; //generic counter/index
-         ushort newLine; //command to read the next line number in the image
+         int offset = 0; //byte offset into imageBytes
+         int dataIndex; //index into data
+         ushort lineNumber; //line number read from the first two bytes of the record
 
          byte[] data = new byte[512];
          System.Drawing.Bitmap bmp;
          NcPODCommand burnCommand = new NcPODCommand();
-
-          bmp = new System.Drawing.Bitmap(image.Width, image.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
 
          bmp = (System.Drawing.Bitmap)image;
 
@@ -498,58 +496,56 @@ namespace ncPODNamespace
          rect.Width = bmp.Width;
          rect.Height = bmp.Height;
 
-         bmp.Clone(rect, System.Drawing.Imaging.PixelFormat.Format8bppIndexed );
-
          //locks the bits into memory so it is accessible
-         System.Drawing.Imaging.BitmapData data1 = bmp.LockBits ( rect, System.Drawing.Imaging.ImageLockMode.ReadWrite,
+         System.Drawing.Imaging.BitmapData bitmapData = bmp.LockBits ( rect, System.Drawing.Imaging.ImageLockMode.ReadWrite,
             System.Drawing.Imaging.PixelFormat.Format8bppIndexed); 	
 
          //address of first line of image in memory
-         IntPtr ptr1 = data1.Scan0;							
+         IntPtr scan0 = bitmapData.Scan0;							
 
-         int numBytes = data1.Stride*bmp.Height;
-         byte[] rgb = new byte[numBytes];
-         System.Runtime.InteropServices.Marshal.Copy(ptr1,rgb,0,numBytes);
-         bmp.UnlockBits(data1);
+         int numBytes = bitmapData.Stride*bmp.Height;
+         byte[] imageBytes = new byte[numBytes];
+         System.Runtime.InteropServices.Marshal.Copy(scan0,imageBytes,0,numBytes);
+         bmp.UnlockBits(bitmapData);
 
-         row = 0;
+         offset = 0;
          int batch = 0;
          // Each record in the image is 576 bytes. The loop stops when fewer than 576 bytes remain.
-         while(row <= (rgb.GetLength(0) - 576))
+         while(offset <= (imageBytes.GetLength(0) - 576))
          {
          
-            percentComplete = (row * 100) /rgb.GetLength(0);
+            percentComplete = (offset * 100) /imageBytes.GetLength(0);
          
             // The first two bytes of a record form a big-endian line number. A value of zero skips
             // the record without filling the data buffer.
-            newLine = (ushort)(rgb[row]*256);
-            newLine += rgb[row+1];
+            lineNumber = (ushort)(imageBytes[offset]*256);
+            lineNumber += imageBytes[offset+1];
 
-            if(newLine > 0) {
+            if(lineNumber > 0) {
 
-               p = 0;
+               dataIndex = 0;
                for(int i = 0; i < 16; i++)
                {
-                  row = row + 2;
+                  offset = offset + 2;
                   for(int k = 2; k < bmp.Width; k++)
                   {
-                     data[p] = rgb[row];
-                     row = row + 1;
-                     p = p + 1;
+                     data[dataIndex] = imageBytes[offset];
+                     offset = offset + 1;
+                     dataIndex = dataIndex + 1;
                   }
-                  row = row + 2;
+                  offset = offset + 2;
                }
             } else {
-               row = row + 576;
-            } //end of if newLine > 0
+               offset = offset + 576;
+            } //end of if lineNumber > 0
 
             // Only line numbers from 0xc000 to 0xfe00 are burnt. Other records are skipped, apart
             // from the batch count.
-            if (newLine >= 0xc000 && newLine <= 0xfe00)
+            if (lineNumber >= 0xc000 && lineNumber <= 0xfe00)
             {
-               //send usbPrepareBurnCommand(xAddress => newLine)
+               //send usbPrepareBurnCommand(xAddress => lineNumber)
                burnCommand.commandEnum = usbCommandEnum.USBPREPAREBURN;
-               burnCommand.xAxis = newLine;
+               burnCommand.xAxis = lineNumber;
                ncPOD.sendCommand(burnCommand);
 
                //send usbSendBuffer(dataxchange[0..511])
@@ -587,14 +583,14 @@ namespace ncPODNamespace
             if(this.ncPOD.IsFirmwareMode) {
                this.ncPOD.enterLoaderMode();
             }
-            System.IO.Stream verstream;
+            System.IO.Stream imageStream;
             Assembly assem = Assembly.GetExecutingAssembly();
-            verstream = assem.GetManifestResourceStream("Machine.Resources.894676219.bmp");
-            Image image =  Image.FromStream(verstream);
+            imageStream = assem.GetManifestResourceStream("Machine.Resources.894676219.bmp");
+            Image image =  Image.FromStream(imageStream);
 
             WriteImage(image);
             image.Dispose();
-            verstream.Dispose();
+            imageStream.Dispose();
             // Reconnects after the burn so the device is opened again in its new mode.
             this.ncPOD.close();
             this.ncPOD.connect();

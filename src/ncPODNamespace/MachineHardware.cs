@@ -32,8 +32,8 @@ namespace ncPODNamespace
         /// <param name="buffer"></param>
         private void writeHeaderBuffer(Buffer             buffer)
         {
-            // Sends the buffer as a file store starting at block 0, in whole 512-byte blocks; a
-            // partial last block is padded by whatever getByte returns past the end.
+            // Sends the buffer as a file store starting at block 0, in whole 512-byte blocks, so
+            // its length must be a whole number of blocks: getByte throws past the end.
             byte[]                      dataBytes       = new byte[512];
             NcPODCommand command                         = new NcPODCommand(usbCommandEnum.USBFILESTORE);
             command.xAxis       = 0;
@@ -84,7 +84,7 @@ namespace ncPODNamespace
                 }
             }
         }
-        #region Event handling
+        #region Constructor
 
         internal SdCardDevice(Machine setMachine)
         {
@@ -171,12 +171,12 @@ namespace ncPODNamespace
 
         private void doValidate()
         {
-               SdCard.PartFile      tesdCardHeader    = new SdCard.PartFile(
+               SdCard.PartFile      header    = new SdCard.PartFile(
                                                               machine);
-               Buffer              tesdCardBuffer   = tesdCardHeader.headerBufferWithZeros();
+               Buffer              headerBuffer   = header.headerBufferWithZeros();
                // Blocks 0 to 5 hold the header; motion data starts at block 6.
-               readBlocks (0, 6, tesdCardBuffer);
-            tesdCardHeader.fromBuffer(tesdCardBuffer);
+               readBlocks (0, SdCard.PartFile.blocksReservedForHeader, headerBuffer);
+            header.fromBuffer(headerBuffer);
         }
 
         internal void writeZerosInHeaderBlocks()
@@ -216,7 +216,7 @@ namespace ncPODNamespace
         }
 
         /// <summary>
-        /// Initiate a SD card. writer.
+        /// Initiate a SD card writer.
         /// </summary>
         internal SdCardMotionWriter(NcPODDevice             setNcPOD)
         {
@@ -224,7 +224,7 @@ namespace ncPODNamespace
             buffer              = new ReversedBuffer(512);
             NcPODCommand command = new NcPODCommand(usbCommandEnum.USBFILESTORE);
             // Motion data is stored from block 6, after the six header blocks.
-            command.xAxis = 6;
+            command.xAxis = SdCard.PartFile.blocksReservedForHeader;
             this.ncPOD.sendCommand(command);
             setNcPOD.sleep(100);
         }
@@ -236,7 +236,7 @@ namespace ncPODNamespace
         internal void addEndOfFile()
         {
             Code                    codeEOF     = delegate () {
-                for (int zeros = 0; zeros < 16; zeros++)
+                for (int i = 0; i < SdCommand.Length; i++)
                 {
                     buffer.add((byte)0xFF);
                 }
@@ -262,7 +262,7 @@ namespace ncPODNamespace
                                        // get velocity 0.
                                        buffer   .add(
                                            ((velRegs != null) && (axis < velRegs.Length))
-                                             ? (short)velRegs[axis]
+                                             ? velRegs[axis]
                                              : (short) 0);
                                    }
                 });

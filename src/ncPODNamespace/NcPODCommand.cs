@@ -28,8 +28,8 @@ namespace ncPODNamespace
 		/// Six slots, indexed in the same order as the x, y, z, a, b and c accessors of
 		/// NcPODCommand.
 		/// </summary>
-		public int[] axes = new int[6] ;
-		public int[] fractionalSteps = new int[6] ;
+		public int[] axes = new int[Machine.MaxNumberOfAxes] ;
+		public int[] fractionalSteps = new int[Machine.MaxNumberOfAxes] ;
 
 		public override string ToString()
 		{
@@ -48,7 +48,7 @@ namespace ncPODNamespace
         public int velocity;
 		public UInt16 loc;
 		public uint sequenceNumber;
-		public int[] axes = new int[6] ;
+		public int[] axes = new int[Machine.MaxNumberOfAxes] ;
 
 		public NcPODCommand() {}
 

@@ -7,7 +7,7 @@ namespace ncPODNamespace
     /// <summary>
     /// Host side of the ncPOD USB protocol. Commands go to endpoint 1 as one 64-byte buffer each,
     /// status comes back from the same endpoint, and SD card and firmware data travel through
-    /// endpoint 2 in 512-byte blocks. All integers are little-endian (Buffer).
+    /// endpoint 2 in 512-byte blocks. Command and status integers are little-endian (Buffer).
     /// </summary>
     internal class NcPODDevice
     {
@@ -158,8 +158,8 @@ namespace ncPODNamespace
                 buffer.add(command.axes[id]);
             }
             commandEndpoint.write(buffer.ByteArray);
-            // The status answering a command carries its sequence number, so what follows a
-            // command never reads a status from before it.
+            // The status is read straight after each command, so what follows a command never
+            // reads a status from before it.
             readStatus();
         }
 
